@@ -377,6 +377,7 @@ namespace SolveRel.Client.Framework.Initiator
 
 									fs.Write(buffer,0,thisCount);
 								}
+								wr.Close();
 							}
 							else
 							{

@@ -163,6 +163,7 @@ namespace SolveRel.Client.Framework.Initiator
             this.Text = "My FenmeBex Updater";
             this.Activated += new System.EventHandler(this.frmUpdater_Activated);
             this.Load += new System.EventHandler(this.frmUpdater_Load);
+            this.Closed += new System.EventHandler(this.frmUpdater_Closed);
             this.groupBox1.ResumeLayout(false);
             this.ResumeLayout(false);
 
@@ -230,8 +231,8 @@ namespace SolveRel.Client.Framework.Initiator
 						{
 							StreamReader sr = new StreamReader(String.Format("{0}.ver",fileName));
 							string currentVersionString = sr.ReadLine();
-							currentVersion = new Version(currentVersionString);
 							sr.Close();
+							currentVersion = new Version(currentVersionString);
 						}
 						
 						if (availableVersion > currentVersion) 
@@ -276,6 +277,7 @@ namespace SolveRel.Client.Framework.Initiator
 		private void DoDownload()
 		{
 			bool useAlternateMethod = false;
+			FileStream fs = null;
 			try 
 			{
 				Thread t = new Thread(new ThreadStart(DoVisualUpdatesThread));
@@ -304,7 +306,7 @@ namespace SolveRel.Client.Framework.Initiator
 						{
 							_currentDescription = (string)r["Description"];
 							string targetPath = GetModulePath(currentFolder, (string)r["FileName"]);
-							_currentDownloaded = -1;
+							_currentDownloaded = 0;
 							_currentDownloadSize = -1;
 							WebRequest req=null;
 							WebResponse wr=null;
@@ -332,7 +334,7 @@ namespace SolveRel.Client.Framework.Initiator
 							}
 
 							BufferedStream	bs=null;
-							FileStream fs=null;
+							fs=null;
 							if (!useAlternateMethod)
 							{
 								if (wr.ContentLength != (Int32)r["FileSize"])
@@ -370,8 +372,8 @@ namespace SolveRel.Client.Framework.Initiator
 								while(true) 
 								{
 									thisCount=bs.Read(buffer,0,buffer.Length);
-									if ( thisCount == 0 )
-										break; // got all the data return
+									if ( thisCount == 0 || _closeRequested )
+										break; // got all the data return, or cancelled
 									_currentDownloaded += thisCount;
 									_totalDownloaded += thisCount;
 
@@ -386,6 +388,8 @@ namespace SolveRel.Client.Framework.Initiator
 							}
 							fs.Flush();
 							fs.Close();
+							if (_closeRequested)
+								return; // cancelled: leave the module as it was
 
 							_currentDescription = "Updating downloaded file...";
 							while (true)
@@ -443,7 +447,7 @@ namespace SolveRel.Client.Framework.Initiator
 								if (!_autoUpdateMode)
 								{
 									Process p = new Process();
-									p.StartInfo.FileName = "SolveRel.Client.Framework.Initiator.exe";
+									p.StartInfo.FileName = currentFolder + "SolveRel.Client.Framework.Initiator.exe";
 									p.StartInfo.Arguments = "/token \"" + _token + "\"";
 									p.Start();
 									_closeReason = DialogResult.Retry;
@@ -462,6 +466,7 @@ namespace SolveRel.Client.Framework.Initiator
 	                        else if (Convert.ToString(r["FileName"]) == "CrystalXI.msi")
 	                        {
 	                            Process p = new Process();
+	                            p.StartInfo.WorkingDirectory = currentFolder;
 	                            p.StartInfo.FileName = "msiexec.exe";
 	                            p.StartInfo.Arguments = "/passive /i CrystalXI.msi";
 	                            p.Start();
@@ -472,6 +477,8 @@ namespace SolveRel.Client.Framework.Initiator
 				} 
 				catch (Exception ex)
 				{
+					if (fs != null)
+						fs.Close();
 					MessageBox.Show(ex.ToString());
 					_closeReason = DialogResult.Cancel;
 					_closeRequested = true;
@@ -489,6 +496,8 @@ namespace SolveRel.Client.Framework.Initiator
 			catch (Exception ex)
 			{
 				MessageBox.Show("Do Download: " + ex.ToString());
+				_closeReason = DialogResult.Cancel;
+				_closeRequested = true;
 			}
 
 		}
@@ -496,11 +505,12 @@ namespace SolveRel.Client.Framework.Initiator
 		{
 			try 
 			{
-				while (true)
+				while (!_closeRequested)
 				{
 					DoVisualUpdates();
 					System.Threading.Thread.Sleep(250);
 				}
+				DoVisualUpdates();
 			}
 			catch(ThreadAbortException) 
 			{
@@ -585,6 +595,12 @@ namespace SolveRel.Client.Framework.Initiator
 		private void cmdCancel_Click(object sender, System.EventArgs e)
 		{
 			this.Close();
+		}
+
+		private void frmUpdater_Closed(object sender, System.EventArgs e)
+		{
+			_closeReason = DialogResult.Cancel;
+			_closeRequested = true;
 		}
 
 		private bool _requiresUpdate;

@@ -31,13 +31,14 @@ namespace Stubs.Server
 				try
 				{
 					Answer(c.Request, c.Response);
+					c.Response.Close();
 				}
 				catch (Exception ex)
 				{
+					// also when the client went away mid-answer (a cancelled download): drop the connection
 					Console.WriteLine(ex);
-					c.Response.StatusCode = 500;
+					c.Response.Abort();
 				}
-				c.Response.Close();
 			}
 		}
 

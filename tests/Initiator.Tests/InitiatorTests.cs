@@ -5,6 +5,8 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -67,6 +69,11 @@ namespace SolveRel.Client.Framework.Initiator.Tests
 			File.WriteAllText(Path.Combine(_server.Folder, fileName + ".ver"), version);
 		}
 
+		static object Private(object form, string field)
+		{
+			return form.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+		}
+
 		static DialogResult ShowAndDo(Form form, Action whenShown)
 		{
 			form.Shown += delegate { form.BeginInvoke(whenShown); };
@@ -87,8 +94,7 @@ namespace SolveRel.Client.Framework.Initiator.Tests
 			Assert.Equal(7, sel._selectedEntityID);
 
 			frmSelEntity cancelled = new frmSelEntity();
-			Button cmdCancel = (Button)typeof(frmSelEntity).GetField("cmdCancel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cancelled);
-			Assert.Equal(DialogResult.Cancel, ShowAndDo(cancelled, cmdCancel.PerformClick));
+			Assert.Equal(DialogResult.Cancel, ShowAndDo(cancelled, ((Button)Private(cancelled, "cmdCancel")).PerformClick));
 		}
 
 		[Fact]
@@ -108,8 +114,24 @@ namespace SolveRel.Client.Framework.Initiator.Tests
 		}
 
 		[Fact]
-		public void Download_ShownUnderXvfb_FilesLandAndDialogAnswersOK()
+		public void Download_ShownUnderXvfb_FilesLandAndDialogAnswersOK_CancelStopsIt()
 		{
+			// Cancel while the first module's answer is held back: once answered, nothing may be replaced.
+			frmUpdater cancelled = NewUpdater();
+			cancelled.LoadModuleList();
+			TcpListener held = new TcpListener(IPAddress.Loopback, 0);
+			held.Start();
+			cancelled.wsURL = String.Format("http://localhost:{0}/", ((IPEndPoint)held.LocalEndpoint).Port);
+			Assert.Equal(DialogResult.Cancel, ShowAndDo(cancelled, ((Button)Private(cancelled, "cmdCancel")).PerformClick));
+			using (Socket answer = held.AcceptSocket())
+			{
+				answer.Receive(new byte[4096]);
+				answer.Send(Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: 3\r\n\r\nnew"));
+			}
+			Assert.True(((Thread)Private(cancelled, "_downloadThread")).Join(10000));
+			held.Stop();
+			Assert.False(File.Exists(Path.Combine(_server.Folder, "Help.txt")));
+
 			frmUpdater updater = NewUpdater();
 			updater.LoadModuleList();
 			Assert.Equal(DialogResult.OK, updater.ShowDialog());

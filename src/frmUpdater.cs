@@ -17,8 +17,8 @@ namespace SolveRel.Client.Framework.Initiator
 		private System.Windows.Forms.GroupBox groupBox1;
 		private System.Windows.Forms.Label lblDescription;
 		private System.Windows.Forms.Label lblTitle;
-		private System.Windows.Forms.Label solveRelLabel2;
-		private System.Windows.Forms.Label solveRelLabel1;
+		private System.Windows.Forms.Label lblTotalCaption;
+		private System.Windows.Forms.Label lblCurrentCaption;
 		private System.Windows.Forms.ProgressBar prgTotal;
 		private System.Windows.Forms.ProgressBar prgCurrent;
 		private System.Windows.Forms.Label lblTotals;
@@ -47,8 +47,8 @@ namespace SolveRel.Client.Framework.Initiator
             this.lblTitle = new System.Windows.Forms.Label();
             this.groupBox1 = new System.Windows.Forms.GroupBox();
             this.lblTotals = new System.Windows.Forms.Label();
-            this.solveRelLabel2 = new System.Windows.Forms.Label();
-            this.solveRelLabel1 = new System.Windows.Forms.Label();
+            this.lblTotalCaption = new System.Windows.Forms.Label();
+            this.lblCurrentCaption = new System.Windows.Forms.Label();
             this.prgTotal = new System.Windows.Forms.ProgressBar();
             this.prgCurrent = new System.Windows.Forms.ProgressBar();
             this.lblDescription = new System.Windows.Forms.Label();
@@ -69,8 +69,8 @@ namespace SolveRel.Client.Framework.Initiator
             // groupBox1
             // 
             this.groupBox1.Controls.Add(this.lblTotals);
-            this.groupBox1.Controls.Add(this.solveRelLabel2);
-            this.groupBox1.Controls.Add(this.solveRelLabel1);
+            this.groupBox1.Controls.Add(this.lblTotalCaption);
+            this.groupBox1.Controls.Add(this.lblCurrentCaption);
             this.groupBox1.Controls.Add(this.prgTotal);
             this.groupBox1.Controls.Add(this.prgCurrent);
             this.groupBox1.Controls.Add(this.lblDescription);
@@ -90,21 +90,21 @@ namespace SolveRel.Client.Framework.Initiator
             this.lblTotals.TabIndex = 9;
             this.lblTotals.Text = "4000K/4000K";
             // 
-            // solveRelLabel2
+            // lblTotalCaption
             // 
-            this.solveRelLabel2.Location = new System.Drawing.Point(8, 48);
-            this.solveRelLabel2.Name = "solveRelLabel2";
-            this.solveRelLabel2.Size = new System.Drawing.Size(88, 16);
-            this.solveRelLabel2.TabIndex = 8;
-            this.solveRelLabel2.Text = "Total:";
+            this.lblTotalCaption.Location = new System.Drawing.Point(8, 48);
+            this.lblTotalCaption.Name = "lblTotalCaption";
+            this.lblTotalCaption.Size = new System.Drawing.Size(88, 16);
+            this.lblTotalCaption.TabIndex = 8;
+            this.lblTotalCaption.Text = "Total:";
             // 
-            // solveRelLabel1
+            // lblCurrentCaption
             // 
-            this.solveRelLabel1.Location = new System.Drawing.Point(8, 24);
-            this.solveRelLabel1.Name = "solveRelLabel1";
-            this.solveRelLabel1.Size = new System.Drawing.Size(88, 16);
-            this.solveRelLabel1.TabIndex = 7;
-            this.solveRelLabel1.Text = "Current:";
+            this.lblCurrentCaption.Location = new System.Drawing.Point(8, 24);
+            this.lblCurrentCaption.Name = "lblCurrentCaption";
+            this.lblCurrentCaption.Size = new System.Drawing.Size(88, 16);
+            this.lblCurrentCaption.TabIndex = 7;
+            this.lblCurrentCaption.Text = "Current:";
             // 
             // prgTotal
             // 
